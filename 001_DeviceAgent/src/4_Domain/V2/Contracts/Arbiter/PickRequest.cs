@@ -1,0 +1,9 @@
+using Seven.Common.Models.Services;
+
+namespace Welravo.Shared.Contracts
+{
+    public class PickRequest
+    {
+        public string DeviceId { get; set; }
+    }
+}

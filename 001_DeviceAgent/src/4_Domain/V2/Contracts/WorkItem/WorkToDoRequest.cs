@@ -1,0 +1,13 @@
+using Seven.Common.Models.Services;
+
+namespace Welravo.Shared.Contracts
+{
+    public class WorkToDoRequest : Validatable
+    {
+        public int maxNumberOfWOrkItems { get; set; }
+
+        public override void Validate()
+        {
+        }
+    }
+}

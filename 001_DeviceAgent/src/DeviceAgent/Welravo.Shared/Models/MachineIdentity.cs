@@ -1,0 +1,9 @@
+namespace Welravo.Shared.Models
+{
+    public class MachineIdentity
+    {
+        public string MachineName { get; set; }
+        
+        public string MachineIPAddress { get; set; }
+    }    
+}

@@ -1,0 +1,12 @@
+namespace Welravo.Shared.Models
+{
+    public enum WorkItemState
+    {
+        Submitted,
+        Paused,
+        Running,
+        Succeeded,
+        Failed,
+        Expired
+    }
+}
