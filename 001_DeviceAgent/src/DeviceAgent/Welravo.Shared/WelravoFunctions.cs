@@ -2,12 +2,14 @@ using Welravo.Shared.Clients;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net.NetworkInformation;
 using Google.Apis.Auth;
 using Microsoft.Extensions.Configuration;
+using Seven.Common.Models.Services;
 
 namespace Welravo.Shared.Utilities
 {
@@ -26,6 +28,11 @@ namespace Welravo.Shared.Utilities
         public static string ConverAccountIdToEmail(string accountId)
         {
             return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(accountId));
+        }
+
+        public static string GetEmailFromIdToken(string idToken)
+        {
+            return new JwtSecurityTokenHandler().ReadJwtToken(idToken).Claims.First(claim => claim.Type == "email").Value;
         }
 
         public static string GetIncomingRequestorsIpAddress(this HttpContext context)
@@ -52,6 +59,15 @@ namespace Welravo.Shared.Utilities
             {
                 HandleFailedAPIResponse(ex);
             }
+        }
+
+        public static void HandleFailedAPIResponse(Exception ex)
+        {
+            Console.WriteLine();
+            Console.WriteLine(ex is ServiceException serviceException ?
+                JsonConvert.SerializeObject(serviceException.ErrorResponse, Formatting.Indented) :
+                $"Failed with error : {ex.Message}");
+            Console.WriteLine();
         }
         #endregion
     }

@@ -1,0 +1,7 @@
+namespace Welravo.Shared.DB
+{
+    public enum ApplicationState
+    {
+        Enabled
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Welravo.Shared.DB
+{
+    public interface IAppsStore<T> where T : ApplicationDetail
+    {
+        Task<T> CreateAppASync(T applicationDetail, string traceId);
+
+        Task DeleteAppAsync(string accountId, string appName, string traceId);
+
+        Task<T> GetAppAsync(string accountId, string appName, string traceId);
+
+        Task<List<T>> GetAppsAsync(string accountId, string traceId);
+    }
+}

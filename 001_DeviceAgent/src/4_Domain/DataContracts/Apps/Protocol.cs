@@ -1,0 +1,8 @@
+namespace Welravo.Shared.DB
+{
+    public enum Protocol
+    {
+        http,
+        https
+    }
+}
