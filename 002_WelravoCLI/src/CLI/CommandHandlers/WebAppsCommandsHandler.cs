@@ -105,7 +105,7 @@ public class WebAppsCommandsHandler
                 {
                     string message = "Port number cannot be < 0 and greater than 65535";
                     result.ErrorMessage = message;
-                    throw new ArgumentException(message);
+                    return default;
                 }
 
                 return port;
@@ -220,6 +220,21 @@ public class WebAppsCommandsHandler
         }, webAppNameOption, handleOption);        
         #endregion
 
+        #region "list shorthands"
+        var webappShorthandListCommand = new Command("list", "List the shorthands of your web app")
+        {
+            webAppNameOption
+        };
+
+        webappShorthandListCommand.SetHandler(async appName =>
+        {
+            var serviceProvider = SetupWebappCommandsDI(leaderUrl);
+            var accountId = await CLIHelper.GetAccountIdAsync(serviceProvider);
+            var webappCommandsHandler = serviceProvider.GetRequiredService<WebAppsCommandsHandler>();
+            await webappCommandsHandler.ListShorthandsForWebAppAsync(accountId, appName);
+        }, webAppNameOption);
+        #endregion
+
         #region "webapp shorthand combine"
 
         var webappShorthandCommand = new Command("shorthand", "Control shorthands for your web app.");
@@ -227,6 +242,7 @@ public class WebAppsCommandsHandler
         webappShorthandCommand.AddCommand(webappShorthandCreateCommand);
         webappShorthandCommand.AddCommand(webappShorthandDeleteCommand);
         webappShorthandCommand.AddCommand(webappShorthandGetCommand);
+        webappShorthandCommand.AddCommand(webappShorthandListCommand);
         #endregion
 
         #endregion
