@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Welravo.Shared.Utilities;
 using Xunit;
 
@@ -67,7 +68,7 @@ public sealed class Leader : IDisposable
         return cli.WaitForExit();
     }
 
-    public string CreateAccount() => System.Text.RegularExpressions.Regex.Match(Welravo("account", "create"), "\"apiKey\": \"(.+)\"").Groups[1].Value;
+    public string CreateAccount() => Regex.Match(Welravo("account", "create"), "\"apiKey\": \"(.+)\"").Groups[1].Value;
 
     public void Dispose()
     {

@@ -66,6 +66,7 @@ public class WorkerTests
             var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
             var answer = Encoding.UTF8.GetBytes($"{context.Request.HttpMethod} {context.Request.RawUrl} {context.Request.ContentType} {body}");
             context.Response.StatusCode = 201;
+            context.Response.KeepAlive = false;
             context.Response.AddHeader("X-Local-App", "yes");
             await context.Response.OutputStream.WriteAsync(answer);
             context.Response.Close();
