@@ -202,7 +202,7 @@ accounts.MapPost("/{accountId}/webapps/{appName}/requests/pick", async (HttpCont
     await AuthorizeWorkerAsync(context, accountId);
     var pickRequest = await ReadAsync<PickRequest>(context.Request);
     var batch = new BatchOfQueueableAPIRequests() { TraceId = context.TraceIdentifier, DeviceId = pickRequest.DeviceId };
-    var queue = queues.GetOrAdd($"{accountId}/{appName}", _ => new ConcurrentQueue<QueueableAPIRequest>());
+    var queue = QueueOf(accountId, appName);
     while (queue.TryDequeue(out var request))
     {
         batch.RequestsToProcess.Add(request);
@@ -244,7 +244,7 @@ app.Map("/webapps/{handle}/{**path}", async (HttpContext context, string handle,
 
     var key = $"{request.AccountId}/{request.AppName}/{request.RequestId}";
     var caller = callers[key] = new TaskCompletionSource<QueueableAPIResponse>(TaskCreationOptions.RunContinuationsAsynchronously);
-    queues.GetOrAdd($"{request.AccountId}/{request.AppName}", _ => new ConcurrentQueue<QueueableAPIRequest>()).Enqueue(request);
+    QueueOf(request.AccountId, request.AppName).Enqueue(request);
     if (await Task.WhenAny(caller.Task, Task.Delay(TimeSpan.FromSeconds(30))) != caller.Task)
     {
         callers.TryRemove(key, out _);
@@ -296,6 +296,11 @@ static void Authorize(HttpContext context, string accountId)
     {
         throw new UnauthorizedAccessException("Sign in as the owner of this account.");
     }
+}
+
+ConcurrentQueue<QueueableAPIRequest> QueueOf(string accountId, string appName)
+{
+    return queues.GetOrAdd($"{accountId}/{appName}", _ => new ConcurrentQueue<QueueableAPIRequest>());
 }
 
 async Task AuthorizeWorkerAsync(HttpContext context, string accountId)
