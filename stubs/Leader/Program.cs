@@ -235,8 +235,8 @@ app.Map("/webapps/{handle}/{**path}", async (HttpContext context, string handle,
         HttpMethod = new HttpMethod(context.Request.Method),
         RequestBody = body.Length == 0 ? null : body,
         ContentType = context.Request.ContentType?.Split(';')[0],
-        // the worker sets the content type itself, from ContentType
-        Headers = context.Request.Headers.Where(header => header.Key != "Content-Type").ToDictionary(header => header.Key, header => header.Value.ToString()),
+        // the worker sets the content type itself, from ContentType, and the host from the app's port
+        Headers = context.Request.Headers.Where(header => header.Key != "Content-Type" && header.Key != "Host").ToDictionary(header => header.Key, header => header.Value.ToString()),
         Path = string.Join("/", new[] { webApp.PathPrefix?.Trim('/'), path }.Where(part => !string.IsNullOrEmpty(part))) + context.Request.QueryString,
         Port = webApp.Port,
         Protocol = webApp.Protocol.ToString()

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Text;
 using Xunit;
 
@@ -27,13 +28,21 @@ public class WorkerTests
         Assert.Contains("\"appName\": \"shop\"", leader.Welravo("account", "getactiveworkers"));
 
         using var http = new HttpClient();
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "local-token");
         var got = await http.GetAsync($"{leader.Url}/webapps/{handle}/items?page=2");
         Assert.Equal(HttpStatusCode.Created, got.StatusCode);
-        Assert.Equal("yes", got.Headers.GetValues("X-Local-App").Single());
+        Assert.Equal("Bearer local-token", got.Headers.GetValues("X-Local-Authorization").Single());
         Assert.Equal("GET /api/items?page=2  ", await got.Content.ReadAsStringAsync());
 
         var posted = await http.PostAsync($"{leader.Url}/webapps/{handle}/items", new StringContent("{\"name\":\"tea\"}", Encoding.UTF8, "application/json"));
         Assert.Equal("POST /api/items application/json; charset=utf-8 {\"name\":\"tea\"}", await posted.Content.ReadAsStringAsync());
+
+        var unreadable = new StringContent("tea");
+        unreadable.Headers.Remove("Content-Type");
+        unreadable.Headers.TryAddWithoutValidation("Content-Type", "tea");
+        var notSent = await http.PostAsync($"{leader.Url}/webapps/{handle}/items", unreadable);
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, notSent.StatusCode);
+        Assert.Contains("'tea'", await notSent.Content.ReadAsStringAsync());
 
         localApp.Stop();
         var unavailable = await http.GetAsync($"{leader.Url}/webapps/{handle}/items");
@@ -67,7 +76,7 @@ public class WorkerTests
             var answer = Encoding.UTF8.GetBytes($"{context.Request.HttpMethod} {context.Request.RawUrl} {context.Request.ContentType} {body}");
             context.Response.StatusCode = 201;
             context.Response.KeepAlive = false;
-            context.Response.AddHeader("X-Local-App", "yes");
+            context.Response.AddHeader("X-Local-Authorization", context.Request.Headers["Authorization"] ?? "none");
             await context.Response.OutputStream.WriteAsync(answer);
             context.Response.Close();
         }

@@ -45,7 +45,8 @@ public class RequestProcessor : BackgroundService
                 foreach (var request in response.RequestsToProcess)
                 {
                     // kick off a execution without awaitng it in the main loop.
-                    ProcessRequestAsync(request);
+                    ProcessRequestAsync(request).ContinueWith(task => _logger.LogError(task.Exception, $"Failed to process request : {request.RequestId}"),
+                        TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (ServiceException e)
@@ -72,24 +73,27 @@ public class RequestProcessor : BackgroundService
     {
         _logger.LogInformation($"Recieved request to process : {requestToProcess.RequestId}");
 
-        var outgoingRequest = new HttpRequestMessage(
-        requestToProcess.HttpMethod, $"{requestToProcess.Protocol}://localhost:{requestToProcess.Port}/{requestToProcess.Path}");
-
-        if (requestToProcess.RequestBody != null)
-        {
-            outgoingRequest.Content = new StringContent(requestToProcess.RequestBody,
-                Encoding.UTF8, requestToProcess.ContentType);
-
-            foreach (var header in requestToProcess.Headers)
-            {
-                outgoingRequest.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-            }
-        }
-
         var response = new QueueableAPIResponse();
         response.RequestId = requestToProcess.RequestId;
         try
         {
+            var outgoingRequest = new HttpRequestMessage(
+            requestToProcess.HttpMethod, $"{requestToProcess.Protocol}://localhost:{requestToProcess.Port}/{requestToProcess.Path}");
+
+            if (requestToProcess.RequestBody != null)
+            {
+                outgoingRequest.Content = new StringContent(requestToProcess.RequestBody,
+                    Encoding.UTF8, requestToProcess.ContentType);
+            }
+
+            foreach (var header in requestToProcess.Headers)
+            {
+                if (!outgoingRequest.Headers.TryAddWithoutValidation(header.Key, header.Value))
+                {
+                    outgoingRequest.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+            }
+
             var clientResponse = await _httpClient.SendAsync(outgoingRequest);
 
             _logger.LogInformation($"Recieved response from downstream client : {requestToProcess.RequestId}");
