@@ -63,4 +63,27 @@ public class RulesTests
         await Assert.ThrowsAsync<ArgumentException>(() => tracker.RecordHeartbeatAsync("other-account", Worker("third")));
         Assert.Equal("first", Assert.Single(await tracker.GetActiveWorkersAsync("account")).WorkerInfo.InstanceId);
     }
+
+    [Fact]
+    public async Task WorkerTracker_KeepsTheLimit_ForNewWorkersBeatingAtOnce_AndAfterItIsLowered()
+    {
+        WorkerInfo Worker(string instanceId) => new() { AccountId = "account", InstanceId = instanceId };
+        for (var round = 0; round < 100; round++)
+        {
+            var configuration = new ConfigurationBuilder()
+                .AddInMemoryCollection(new Dictionary<string, string> { ["Limits:WorkersPerAccount"] = "2" }).Build();
+            var tracker = new InMemoryWorkerTracker(configuration);
+            using var start = new Barrier(8);
+            var beats = Enumerable.Range(0, 8).Select(worker => Task.Factory.StartNew(() =>
+            {
+                start.SignalAndWait();
+                return tracker.RecordHeartbeatAsync("account", Worker($"w{worker}"));
+            }, TaskCreationOptions.LongRunning).Unwrap()).ToList();
+            await Assert.ThrowsAnyAsync<ArgumentException>(() => Task.WhenAll(beats));
+            Assert.Equal(2, beats.Count(beat => beat.IsCompletedSuccessfully));
+
+            configuration["Limits:WorkersPerAccount"] = "1";
+            await Assert.ThrowsAsync<ArgumentException>(() => tracker.RecordHeartbeatAsync("account", Worker("late")));
+        }
+    }
 }

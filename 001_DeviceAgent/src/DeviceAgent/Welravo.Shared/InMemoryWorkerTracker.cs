@@ -2,6 +2,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Welravo.Shared.Models;
@@ -18,6 +19,8 @@ namespace Welravo.Shared
         
         // to synchronize the creation of new heartbeat dictionaries
         private object _lockHeartbeatCollectionCreation = new object();
+        // to check the limit and record a heartbeat as one step
+        private SemaphoreSlim _lockHeartbeatRecording = new SemaphoreSlim(1);
         private IConfiguration _configuration;
         #endregion
 
@@ -37,27 +40,35 @@ namespace Welravo.Shared
                 throw new ArgumentException("AccountId from the path and from the worker heartbeat don't match.");
             }
 
-            var activeWorkers = await GetActiveWorkersAsync(accountId);
+            await _lockHeartbeatRecording.WaitAsync();
+            try
+            {
+                var activeWorkers = await GetActiveWorkersAsync(accountId);
              
-            var maxWorkersPerAccount = _configuration.GetValue<int>("Limits:WorkersPerAccount", 2);
+                var maxWorkersPerAccount = _configuration.GetValue<int>("Limits:WorkersPerAccount", 2);
 
-            // if the count of active workers is at the limit, allow the update only if the incoming worker is one of the already
-            // active workers
-            if (activeWorkers.Count == maxWorkersPerAccount && 
-                activeWorkers.Where(w => w.WorkerInfo.InstanceId.Equals(workerInfo.InstanceId)).Count() == 0)
-            {
-                throw new ArgumentException($"Reached limit of active workers connected to account. Limit is {maxWorkersPerAccount}");
+                // if the count of active workers is at the limit, allow the update only if the incoming worker is one of the already
+                // active workers
+                if (activeWorkers.Count >= maxWorkersPerAccount && 
+                    activeWorkers.Where(w => w.WorkerInfo.InstanceId.Equals(workerInfo.InstanceId)).Count() == 0)
+                {
+                    throw new ArgumentException($"Reached limit of active workers connected to account. Limit is {maxWorkersPerAccount}");
+                }
+
+                var heartbeat = new WorkerHeartbeat()
+                {
+                    LastHeartbeatAt = DateTimeOffset.UtcNow,
+                    WorkerInfo = workerInfo
+                };
+
+                _workerHeartbeats[accountId][workerInfo.InstanceId] = heartbeat;
+
+                return heartbeat;
             }
-
-            var heartbeat = new WorkerHeartbeat()
+            finally
             {
-                LastHeartbeatAt = DateTimeOffset.UtcNow,
-                WorkerInfo = workerInfo
-            };
-
-            _workerHeartbeats[accountId][workerInfo.InstanceId] = heartbeat;
-
-            return heartbeat;
+                _lockHeartbeatRecording.Release();
+            }
         }
 
         public Task<List<WorkerHeartbeat>> GetActiveWorkersAsync(string accountId)
