@@ -48,7 +48,12 @@ public class AccountTests
         Assert.Contains("\"statusCode\": 404", signIn.Welravo("account", "get"));
 
         Assert.Contains("\"port\": 9000", signIn.Welravo("webapps", "create", "--name", "disk-app", "--port", "9000", "--leaderUrl", disk.Url));
-        Assert.True(File.Exists($"{folder}/webapps/disk-app.json"));
+        Assert.True(File.Exists($"{folder}/webapps/{signIn.AccountId}.disk-app.json"));
+        disk.Welravo("account", "create");
+        Assert.Contains("\"port\": 9001", disk.Welravo("webapps", "create", "--name", "disk-app", "--port", "9001"));
+        var listed = signIn.Welravo("webapps", "list", "--leaderUrl", disk.Url);
+        Assert.Contains("\"port\": 9000", listed);
+        Assert.DoesNotContain("\"port\": 9001", listed);
         Assert.Contains("\"applicationName\": \"disk-app\"", signIn.Welravo("webapps", "get", "--name", "disk-app", "--leaderUrl", disk.Url));
         Assert.Contains("does not exist", signIn.Welravo("webapps", "get", "--name", "no-app", "--leaderUrl", disk.Url));
         Directory.Delete(folder, true);

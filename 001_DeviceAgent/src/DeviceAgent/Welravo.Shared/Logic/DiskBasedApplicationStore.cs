@@ -18,9 +18,9 @@ namespace Welravo.Shared.Logic
             _baseDirectoryPath = baseDirectoryPath;
         }
 
-        public async Task<T> RegisterMachineAsync(string name, string machineName) 
+        public async Task<T> RegisterMachineAsync(string accountId, string name, string machineName) 
         {
-            var pathOfApp = GetApplicationPathOnDisk(name);
+            var pathOfApp = GetApplicationPathOnDisk(accountId, name);
             try
             {
                 await _lock.WaitAsync();
@@ -52,16 +52,17 @@ namespace Welravo.Shared.Logic
             throw new NotImplementedException();
         }
 
-        private string GetApplicationPathOnDisk(string appName) 
+        // apps are keyed by account: the same name may stand in several accounts
+        private string GetApplicationPathOnDisk(string accountId, string appName) 
         {
-            return _baseDirectoryPath + "//" + appName + ".json";
+            return _baseDirectoryPath + "//" + accountId + "." + appName + ".json";
         }
 
         #region AppsDB methods
 
         public async Task<T> GetAppAsync(string accountId, string appName, string traceId)
         {
-            var pathOfApp = GetApplicationPathOnDisk(appName);
+            var pathOfApp = GetApplicationPathOnDisk(accountId, appName);
             try
             {
                 await _lock.WaitAsync();
@@ -85,7 +86,7 @@ namespace Welravo.Shared.Logic
             try
             {
                 await _lock.WaitAsync();
-                var files = Directory.GetFiles(_baseDirectoryPath);
+                var files = Directory.GetFiles(_baseDirectoryPath, accountId + ".*.json");
                 foreach (var file in files) 
                 {
                     var appDetail = JsonConvert.DeserializeObject<T>(await File.ReadAllTextAsync(file));
@@ -102,7 +103,7 @@ namespace Welravo.Shared.Logic
 
         public async Task<T> CreateAppASync(T applicationDetail, string traceId)
         {
-            var pathOfApp = GetApplicationPathOnDisk(applicationDetail.ApplicationName);
+            var pathOfApp = GetApplicationPathOnDisk(applicationDetail.AccountId, applicationDetail.ApplicationName);
             try
             {
                 await _lock.WaitAsync();
@@ -122,7 +123,7 @@ namespace Welravo.Shared.Logic
 
         public async Task DeleteAppAsync(string accountId, string appName, string traceId)
         {
-            var pathOfApp = GetApplicationPathOnDisk(appName);
+            var pathOfApp = GetApplicationPathOnDisk(accountId, appName);
             try
             {
                 await _lock.WaitAsync();
