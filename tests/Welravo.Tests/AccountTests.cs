@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
 using Xunit;
 
 namespace Welravo.Tests;
@@ -14,6 +17,37 @@ public class AccountTests
         Assert.Contains($"\"email\": \"{leader.Email}\"", created);
         Assert.Matches("\"apiKey\": \"[0-9a-f-]{36}\"", created);
         Assert.Contains("\"statusCode\": 409", leader.Welravo("account", "create"));
+    }
+
+    [Fact]
+    public void SignIn_PollsFurtherApart_WhenTheSignInServiceSaysSlowDown()
+    {
+        using var leader = new Leader();
+        var port = Child.FreePort();
+        using var signIn = new HttpListener();
+        signIn.Prefixes.Add($"http://localhost:{port}/");
+        signIn.Start();
+        leader.SignInAt($"http://localhost:{port}");
+        var tokenPolls = 0;
+        _ = Task.Run(async () =>
+        {
+            // the first poll is told to slow down, the rest goes to the leader's sign-in stand-in
+            using var http = new HttpClient();
+            while (signIn.IsListening)
+            {
+                var context = await signIn.GetContextAsync();
+                var form = new StreamContent(context.Request.InputStream);
+                form.Headers.ContentType = MediaTypeHeaderValue.Parse(context.Request.ContentType);
+                var answer = context.Request.RawUrl == "/oauth/token" && tokenPolls++ == 0
+                    ? "{\"error\": \"slow_down\"}"
+                    : await (await http.PostAsync($"{leader.Url}{context.Request.RawUrl}", form)).Content.ReadAsStringAsync();
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer));
+                context.Response.Close();
+            }
+        });
+
+        Assert.Contains($"\"email\": \"{leader.Email}\"", leader.Welravo("account", "create"));
+        Assert.Equal(2, tokenPolls);
     }
 
     [Fact]

@@ -60,6 +60,13 @@ public sealed class Leader : IDisposable
         File.WriteAllText(appsettings, File.ReadAllText(appsettings).Replace("http://localhost:5080", Url));
     }
 
+    /// <summary>Points this leader's copy of the CLI at another sign-in service.</summary>
+    public void SignInAt(string url)
+    {
+        var appsettings = Path.Combine(_cli, "appsettings.json");
+        File.WriteAllText(appsettings, File.ReadAllText(appsettings).Replace($"{Url}/oauth", $"{url}/oauth"));
+    }
+
     public Child Start(params string[] args) => Child.Start("dotnet", [Path.Combine(_cli, "welravo.dll"), .. args]);
 
     public string Welravo(params string[] args)

@@ -32,6 +32,7 @@ namespace Welravo.Shared.CLI
 
             Console.WriteLine($"To sign in, open {deviceCode["verification_url"]} and enter the code {deviceCode["user_code"]}");
 
+            var interval = (int)deviceCode["interval"];
             while (true)
             {
                 var token = await PostFormAsync(httpClient, login["TokenUrl"], new Dictionary<string, string>()
@@ -46,12 +47,17 @@ namespace Welravo.Shared.CLI
                     return (string)token["id_token"];
                 }
 
-                if ((string)token["error"] != "authorization_pending")
+                // slow_down: keep polling, 5 seconds further apart (RFC 8628, 3.5)
+                if ((string)token["error"] == "slow_down")
+                {
+                    interval += 5;
+                }
+                else if ((string)token["error"] != "authorization_pending")
                 {
                     throw new ServiceException(new ErrorResponse() { StatusCode = 401, Message = $"Sign-in failed : {token["error"]}" });
                 }
 
-                await Task.Delay(TimeSpan.FromSeconds((int)deviceCode["interval"]));
+                await Task.Delay(TimeSpan.FromSeconds(interval));
             }
         }
 
