@@ -56,16 +56,11 @@ public sealed class Leader : IDisposable
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        var appsettings = Path.Combine(_cli, "appsettings.json");
-        File.WriteAllText(appsettings, File.ReadAllText(appsettings).Replace("http://localhost:5080", Url));
+        ReplaceInSettings("http://localhost:5080", Url);
     }
 
     /// <summary>Points this leader's copy of the CLI at another sign-in service.</summary>
-    public void SignInAt(string url)
-    {
-        var appsettings = Path.Combine(_cli, "appsettings.json");
-        File.WriteAllText(appsettings, File.ReadAllText(appsettings).Replace($"{Url}/oauth", $"{url}/oauth"));
-    }
+    public void SignInAt(string url) => ReplaceInSettings($"{Url}/oauth", $"{url}/oauth");
 
     public Child Start(params string[] args) => Child.Start("dotnet", [Path.Combine(_cli, "welravo.dll"), .. args]);
 
@@ -76,6 +71,12 @@ public sealed class Leader : IDisposable
     }
 
     public string CreateAccount() => Regex.Match(Welravo("account", "create"), "\"apiKey\": \"(.+)\"").Groups[1].Value;
+
+    private void ReplaceInSettings(string oldValue, string newValue)
+    {
+        var appsettings = Path.Combine(_cli, "appsettings.json");
+        File.WriteAllText(appsettings, File.ReadAllText(appsettings).Replace(oldValue, newValue));
+    }
 
     public void Dispose()
     {
