@@ -49,7 +49,7 @@ public sealed class Leader : IDisposable
 
         // a copy of the CLI whose settings point at this leader
         _cli = Directory.CreateTempSubdirectory("welravo-cli").FullName;
-        var build = Child.BuildOf("002_WelravoCLI/src/Welravo.CLI");
+        var build = Child.BuildOf("Welravo.CLI");
         foreach (var file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
         {
             var copy = Path.Combine(_cli, Path.GetRelativePath(build, file));
