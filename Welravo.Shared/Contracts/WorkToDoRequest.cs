@@ -4,7 +4,7 @@ namespace Welravo.Shared.Contracts
 {
     public class WorkToDoRequest : Validatable
     {
-        public int maxNumberOfWOrkItems { get; set; }
+        public int MaxNumberOfWorkItems { get; set; }
 
         public override void Validate()
         {

@@ -5,7 +5,7 @@ namespace Welravo.Shared.DB
 {
     public interface IAppsStore<T> where T : ApplicationDetail
     {
-        Task<T> CreateAppASync(T applicationDetail, string traceId);
+        Task<T> CreateAppAsync(T applicationDetail, string traceId);
 
         Task DeleteAppAsync(string accountId, string appName, string traceId);
 

@@ -59,10 +59,10 @@ namespace Welravo.Shared.Logic
             }
         }
 
-        private string GetExceptionMessage(string operationName, string accountid, string traceId, CosmosException ex)
+        private string GetExceptionMessage(string operationName, string accountId, string traceId, CosmosException ex)
         {
             return $"Failed to {operationName} " +
-                $"account {accountid} due to status code : {ex.StatusCode}.";
+                $"account {accountId} due to status code : {ex.StatusCode}.";
         }
     }
 }

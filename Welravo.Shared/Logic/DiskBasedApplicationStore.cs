@@ -101,7 +101,7 @@ namespace Welravo.Shared.Logic
             }
         }
 
-        public async Task<T> CreateAppASync(T applicationDetail, string traceId)
+        public async Task<T> CreateAppAsync(T applicationDetail, string traceId)
         {
             var pathOfApp = GetApplicationPathOnDisk(applicationDetail.AccountId, applicationDetail.ApplicationName);
             try

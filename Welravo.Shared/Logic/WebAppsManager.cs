@@ -33,7 +33,7 @@ namespace Welravo.Shared.Logic
                 Id = webAppCreationRequest.ApplicationName
             };
 
-            return _webAppsStore.CreateAppASync(web, traceId);
+            return _webAppsStore.CreateAppAsync(web, traceId);
         }
 
         public Task DeleteWebAppAsync(string accountId, string webAppName, string traceId)

@@ -27,7 +27,7 @@ namespace Welravo.Shared.Models
         public int ProcessorCount { get; set; }
 
         [JsonProperty(PropertyName = "memoryInGB")]
-        public string memoryInGB { get; set; }
+        public string MemoryInGB { get; set; }
 
         [JsonProperty(PropertyName = "platform")]
         public string Platform { get; set; }

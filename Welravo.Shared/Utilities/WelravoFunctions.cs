@@ -25,7 +25,7 @@ namespace Welravo.Shared.Utilities
             return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(email));
         }
 
-        public static string ConverAccountIdToEmail(string accountId)
+        public static string ConvertAccountIdToEmail(string accountId)
         {
             return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(accountId));
         }

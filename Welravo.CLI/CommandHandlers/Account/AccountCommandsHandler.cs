@@ -63,8 +63,8 @@ public class AccountCommandsHandler
     public static Command SetupAccountCommands(string leaderUrl)
     {
         #region "Account get"
-        var getAccountcommand = new Command("get", "Get your account properties");
-        getAccountcommand.SetHandler(async () =>
+        var getAccountCommand = new Command("get", "Get your account properties");
+        getAccountCommand.SetHandler(async () =>
         {
             var serviceProvider = SetupAccountCommandsDI(leaderUrl);
             var accountId = await CLIHelper.GetAccountIdAsync(serviceProvider);
@@ -74,9 +74,9 @@ public class AccountCommandsHandler
         #endregion
 
         #region "account create"
-        var createAccountcommand = new Command("create", "Create your account");
+        var createAccountCommand = new Command("create", "Create your account");
 
-        createAccountcommand.SetHandler(async () =>
+        createAccountCommand.SetHandler(async () =>
         {
             var serviceProvider = SetupAccountCommandsDI(leaderUrl);
             var email = await CLIHelper.GetEmailAsync(serviceProvider);
@@ -110,8 +110,8 @@ public class AccountCommandsHandler
 
         var accountCommand = new Command("account", "Control your account")
         {
-            getAccountcommand,
-            createAccountcommand,
+            getAccountCommand,
+            createAccountCommand,
             getActiveWorkersCommand,
             getAllShorthandsCommand
         };

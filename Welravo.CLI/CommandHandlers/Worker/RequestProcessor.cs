@@ -98,10 +98,10 @@ public class RequestProcessor : BackgroundService
 
             _logger.LogInformation($"Recieved response from downstream client : {requestToProcess.RequestId}");
 
-            var requestHeaders = new Dictionary<string, string>();
+            var responseHeaders = new Dictionary<string, string>();
             foreach (var header in clientResponse.Headers)
             {
-                requestHeaders.Add(header.Key, header.Value.First());
+                responseHeaders.Add(header.Key, header.Value.First());
             }
 
             var contentHeaders = new Dictionary<string, string>();
@@ -112,7 +112,7 @@ public class RequestProcessor : BackgroundService
 
             response.ResponseBody = await clientResponse.Content.ReadAsStringAsync();
             response.StatusCode = (int)clientResponse.StatusCode;
-            response.Headers = requestHeaders;
+            response.Headers = responseHeaders;
             response.ContentHeaders = contentHeaders;
         }
         catch (Exception e)

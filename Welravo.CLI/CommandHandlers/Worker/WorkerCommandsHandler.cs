@@ -26,7 +26,7 @@ namespace Welravo.CLI.CommandHandlers.Worker
             var emailOption = new Option<string>("--email", "Email associated with your account.");
             var appNameOption = new Option<string>("--appName", "Name of the app for which you are starting the worker.") { IsRequired = true };
             var nicknameOption = new Option<string>("--nickname", "Nickname for the worker for easy reference.");
-            var memoryInGBHint = new Option<int?>("--memoryInGB", "How much memory does this worker have access to.");
+            var memoryInGBOption = new Option<int?>("--memoryInGB", "How much memory does this worker have access to.");
 
             var startCommand = new Command("start", "Start your worker, which will connect it to your cloud virtual cluster.")
             {
@@ -34,7 +34,7 @@ namespace Welravo.CLI.CommandHandlers.Worker
                 emailOption,
                 appNameOption,
                 nicknameOption,
-                memoryInGBHint
+                memoryInGBOption
             };
 
             startCommand.SetHandler(
@@ -69,7 +69,7 @@ namespace Welravo.CLI.CommandHandlers.Worker
                             AccountId = WelravoFunctions.ConvertEmailToAccountId(email),
                             MachineName = Environment.MachineName,
                             ProcessorCount = Environment.ProcessorCount,
-                            memoryInGB = memoryInGBHint == null ? null : memoryInGBHint.ToString(),
+                            MemoryInGB = memoryInGBHint == null ? null : memoryInGBHint.ToString(),
                             Platform = Environment.OSVersion.Platform.ToString(),
                             OSVersion = Environment.OSVersion.VersionString,
                             DeviceId = deviceIdBuilder.ToString(),
@@ -119,7 +119,7 @@ namespace Welravo.CLI.CommandHandlers.Worker
                         await hostBuilder.RunConsoleAsync();
 
                     },
-                apiKeyOption, emailOption, appNameOption, nicknameOption, memoryInGBHint);
+                apiKeyOption, emailOption, appNameOption, nicknameOption, memoryInGBOption);
 
             var command = new Command("worker", "Control your worker.");
             command.AddCommand(startCommand);

@@ -16,7 +16,7 @@ namespace Welravo.Shared.Logic.Apps
             base(cosmosClient, databaseName, collectionName, logger)
         { }
 
-        public async Task<WebApplicationDetail> CreateAppASync(WebApplicationDetail appCreationRequest, string traceId)
+        public async Task<WebApplicationDetail> CreateAppAsync(WebApplicationDetail appCreationRequest, string traceId)
         {
             try
             {
@@ -91,10 +91,10 @@ namespace Welravo.Shared.Logic.Apps
             }
         }
 
-        private string GetExceptionMessage(string operationName, string accountid, string appName, string traceId, CosmosException ex)
+        private string GetExceptionMessage(string operationName, string accountId, string appName, string traceId, CosmosException ex)
         {
             var message = $"Failed to {operationName} web app : {appName} " +
-                $"on account {accountid} due to status code : {ex.StatusCode}.";
+                $"on account {accountId} due to status code : {ex.StatusCode}.";
             return message;
         }
     }
