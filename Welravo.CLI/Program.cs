@@ -20,8 +20,7 @@ namespace Welravo.CLI
         {
             // if called with leader url, then read it
             // and remove the url from the call.
-            string leaderUrl = null;
-            args = CLIHelper.SetupLeaderUrl(args, out leaderUrl);
+            args = CLIHelper.SetupLeaderUrl(args, out var leaderUrl);
 
             var rootCommand = new RootCommand("Control your welravo account, apps and workers.");
 

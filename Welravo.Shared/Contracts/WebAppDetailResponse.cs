@@ -59,7 +59,6 @@ namespace Welravo.Shared.Contracts
             this.PathPrefix = detail.PathPrefix;
             this.Protocol = detail.Protocol;
             this.AccountId = detail.AccountId;
-            this.ApplicationName = detail.ApplicationName;
             this.UpdateReason = detail.UpdateReason;
             this.LastUpdatedAt = detail.LastUpdatedAt;
             this.Port = detail.Port;

@@ -103,8 +103,7 @@ public class WebAppsCommandsHandler
                 var port = int.Parse(result.Tokens[0].Value);
                 if (port < 0 || port > 65535)
                 {
-                    string message = "Port number cannot be < 0 and greater than 65535";
-                    result.ErrorMessage = message;
+                    result.ErrorMessage = "Port number cannot be < 0 and greater than 65535";
                     return default;
                 }
 

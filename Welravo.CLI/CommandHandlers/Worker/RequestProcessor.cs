@@ -51,13 +51,13 @@ public class RequestProcessor : BackgroundService
             }
             catch (ServiceException e)
             {
-                if ((e as ServiceException).ErrorResponse.StatusCode > 499)
+                if (e.ErrorResponse.StatusCode > 499)
                 {
-                    HandleNonTerminalError(workerId, e as ServiceException);
+                    HandleNonTerminalError(workerId, e);
                 }
                 else
                 {
-                    HandleTerminalError(workerId, e as ServiceException);
+                    HandleTerminalError(workerId, e);
                 }
             }
             catch (Exception e)

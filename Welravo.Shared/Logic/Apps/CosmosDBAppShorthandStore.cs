@@ -116,16 +116,14 @@ namespace Welravo.Shared.Logic.Apps
 
         private string GetExceptionMessage(string operationName, string handle, string accountId, string appName, string traceId, CosmosException ex)
         {
-            var message = $"Failed to {operationName} handle : {handle} " +
+            return $"Failed to {operationName} handle : {handle} " +
                 $"on account {accountId} and {appName} due to status code : {ex.StatusCode}.";
-            return message;
         }
 
         private string GetExceptionMessage(string operationName, string handle, string traceId, CosmosException ex)
         {
-            var message = $"Failed to {operationName} handle : {handle} " +
+            return $"Failed to {operationName} handle : {handle} " +
                 $" due to status code : {ex.StatusCode}.";
-            return message;
         }
     }
 }

@@ -93,9 +93,8 @@ namespace Welravo.Shared.Logic.Apps
 
         private string GetExceptionMessage(string operationName, string accountId, string appName, string traceId, CosmosException ex)
         {
-            var message = $"Failed to {operationName} web app : {appName} " +
+            return $"Failed to {operationName} web app : {appName} " +
                 $"on account {accountId} due to status code : {ex.StatusCode}.";
-            return message;
         }
     }
 }
